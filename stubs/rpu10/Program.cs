@@ -35,6 +35,7 @@ namespace rpu10
 					memory[int.Parse(args[i])] = new byte[256];
 				}
 			}
+			log("accelerometer " + string.Join(" ", args, 0, 3) + ", servo ids " + string.Join(" ", args, 3, args.Length - 3));
 			Stream input = Console.OpenStandardInput();
 			Stream output = Console.OpenStandardOutput();
 			int b, prev = 0;

@@ -23,6 +23,7 @@ namespace vsido_board
             }
             SortedDictionary<int, int> angles = new SortedDictionary<int, int>();
             byte[] settings = new byte[256];
+            log("accelerometer " + string.Join(" ", acc));
             Stream input = Console.OpenStandardInput();
             output = Console.OpenStandardOutput();
             int b;

@@ -25,7 +25,8 @@ namespace serial_tests
             socat = Process.Start(info);
             socat.ErrorDataReceived += (sender, e) => { lock (log) log.Add(e.Data); };
             socat.BeginErrorReadLine();
-            for (int i = 0; i < 100 && !File.Exists(port); i++)
+            // The stand-in logs a first line once it reads its input.
+            for (int i = 0; i < 200 && log.Count == 0; i++)
             {
                 Thread.Sleep(50);
             }

@@ -45,8 +45,10 @@ public partial class at_servos : IDisposable
 		if (num != 0U)
 		{
 			Module1.CloseHandle(num);
+			*(int*)((byte*)ptr + 16) = 0;
 		}
 		*(sbyte*)((byte*)ptr + 30) = 0;
+		this.conected = false;
 	}
 
 	/// <summary>
@@ -102,6 +104,10 @@ public partial class at_servos : IDisposable
 	[return: MarshalAs(UnmanagedType.U1)]
 	public unsafe bool init(sbyte* comNum, int baud_rate, int connect_mode, int max_packlen, [MarshalAs(UnmanagedType.U1)] bool flow_control)
 	{
+		if (this.atRPU != null)
+		{
+			this.Dispose(true);
+		}
 		this.mode = connect_mode;
 		at_comRPU10* ptr = (at_comRPU10*)Module1.@new(7296U);
 		at_comRPU10* ptr3;
@@ -138,6 +144,7 @@ public partial class at_servos : IDisposable
 			if (num != 0U)
 			{
 				Module1.CloseHandle(num);
+				*(int*)((byte*)ptr + 16) = 0;
 			}
 			*(sbyte*)((byte*)ptr + 30) = 0;
 		}
@@ -403,8 +410,12 @@ public partial class at_servos : IDisposable
 			if (num != 0U)
 			{
 				Module1.CloseHandle(num);
+				*(int*)((byte*)ptr + 16) = 0;
 			}
 			*(sbyte*)((byte*)ptr + 30) = 0;
+			this.conected = false;
+			Module1.delete((void*)ptr);
+			this.atRPU = null;
 			return;
 		}
 	}

@@ -41,7 +41,6 @@ namespace SpeechLib
     {
         public SpObjectToken Voice;
         Process speaking;
-        bool started;
 
         /// <summary>
         /// Lists espeak-ng's voices; a token's Language is its LCID in hex, as SAPI gives it.
@@ -95,10 +94,6 @@ namespace SpeechLib
             {
                 speaking.WaitForExit();
             }
-            else
-            {
-                started = true;
-            }
         }
 
         public ISpeechVoiceStatus Status
@@ -107,17 +102,11 @@ namespace SpeechLib
         }
 
         /// <summary>
-        /// Speaking from Speak until espeak-ng ends; the first look after Speak sees it speaking
-        /// even when espeak-ng has already ended.
+        /// Speaking from Speak until espeak-ng ends.
         /// </summary>
         public SpeechRunState RunningState
         {
-            get
-            {
-                bool look = started;
-                started = false;
-                return speaking != null && (look || !speaking.HasExited) ? SpeechRunState.SRSEIsSpeaking : SpeechRunState.SRSEDone;
-            }
+            get { return speaking != null && !speaking.HasExited ? SpeechRunState.SRSEIsSpeaking : SpeechRunState.SRSEDone; }
         }
 
         static Process espeak(string args)

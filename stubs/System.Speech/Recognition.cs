@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
 
 namespace System.Speech.Recognition
 {
@@ -55,6 +56,7 @@ namespace System.Speech.Recognition
     {
         List<Grammar> grammars = new List<Grammar>();
         TextReader input;
+        Task<string> reading;
 
         public void LoadGrammar(Grammar grammar)
         {
@@ -68,11 +70,21 @@ namespace System.Speech.Recognition
 
         /// <summary>
         /// Hears the next phrase: a result when a loaded grammar holds it, else null, and null at
-        /// the end of input.
+        /// the end of input or when no line comes in initialSilenceTimeout; that line is then
+        /// heard by the next call.
         /// </summary>
-        public RecognitionResult Recognize()
+        public RecognitionResult Recognize(TimeSpan initialSilenceTimeout)
         {
-            string heard = input.ReadLine();
+            if (reading == null)
+            {
+                reading = Task.Run(() => input.ReadLine());
+            }
+            if (!reading.Wait(initialSilenceTimeout))
+            {
+                return null;
+            }
+            string heard = reading.Result;
+            reading = null;
             foreach (Grammar grammar in grammars)
             {
                 if (heard != null && grammar.phrases.Contains(heard.Trim()))

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using V_Sido_Lite;
 using Xunit;
@@ -54,16 +55,31 @@ namespace lite_tests
 
     public class at_speach_tests
     {
+        class slow_reader : StringReader
+        {
+            public slow_reader(string text) : base(text)
+            {
+            }
+
+            public override string ReadLine()
+            {
+                Thread.Sleep(2000);
+                return base.ReadLine();
+            }
+        }
+
         [Fact]
         public void speaks_japanese_and_recognises_listed_words()
         {
             Assert.Equal("未初期化", at_speach.StartRecognition(10));
             string wav = Path.GetTempFileName();
             Environment.SetEnvironmentVariable("SPEECH_WAV", wav);
-            Console.SetIn(new StringReader("ロボット\nさようなら\n"));
+            Console.SetIn(new slow_reader("ロボット\nさようなら\n"));
             at_speach.init(new string[] { "ロボット", "こんにちは" });
             Assert.Equal("411", at_speach.VoiceSpeeach.Voice.GetAttribute("Language"));
             Assert.True(new FileInfo(wav).Length > 1000);
+            // Nothing heard in the timeout; the word comes to the next call.
+            Assert.Equal("え？", at_speach.StartRecognition(1));
             Assert.Equal("ロボット", at_speach.StartRecognition(10));
             Assert.Equal("え？", at_speach.StartRecognition(10));
         }

@@ -59,6 +59,25 @@ namespace serial_tests
             // A length below 4 drops the frame; the next 0xFF starts a good one.
             Assert.Equal(0, gen.add_data(new byte[] { 0xFF, 0x61, 0x02, 0x9C, 0xFF, 0x6F, 0x04, 0x94 }));
             Assert.Equal(111, gen.decode_buf());
+            // What follows a frame in the same chunk, good or bad, is kept for the next.
+            Assert.Equal(-1, gen.add_data(new byte[] { 0xFF, 0x6F, 0x04, 0x95, 0xFF, 0x61 }));
+            Assert.Equal(0, gen.add_data(new byte[] { 0x07, 0x6E, 0x5A, 0x66, 0xCB, 0xFF, 0x6F }));
+            Assert.Equal(97, gen.decode_buf());
+            Assert.Equal(0, gen.add_data(new byte[] { 0x04, 0x94 }));
+            Assert.Equal(111, gen.decode_buf());
+        }
+
+        [Fact]
+        public void servo_values_go_out_packed_like_angles()
+        {
+            VSido_CMD_GEN gen = new VSido_CMD_GEN();
+            SERVO_PROP servo = new SERVO_PROP();
+            servo.ram_goal_pos = 200;
+            servo.ram_pres_pos = -50;
+            byte[] bytes = gen.svm_to_protocol_bytes(servo);
+            Assert.Equal(new byte[] { 0x90, 0x02 }, bytes[6..8]);
+            Assert.Equal(new byte[] { 0x9C, 0xFE }, bytes[10..12]);
+            Assert.Equal(-50, gen.bit_shift_from_protocol(BitConverter.ToInt16(bytes, 10)));
         }
 
         [Fact]

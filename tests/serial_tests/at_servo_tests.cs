@@ -105,6 +105,10 @@ namespace serial_tests
             Assert.False(servo.conected);
             Assert.Equal(-2, servo.setAngle(1, 0));
             Assert.Equal(-2.0, servo.updateALL());
+            servo.Dispose();
+            at_servos other = open(0);
+            other.Dispose();
+            Assert.False(other.conected);
         }
 
         [Fact]

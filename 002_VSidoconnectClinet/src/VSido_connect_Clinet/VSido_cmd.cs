@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 using System.Runtime.InteropServices;
 
@@ -17,6 +18,7 @@ namespace VSido_connect_Clinet
         int pre_sl;
         bool flag_vsido = false;
         int[] acc_data = new int[3];
+        byte[] rest = new byte[0];
         /// <summary>
         /// Returns 0 when a full frame with a good checksum is in r_buf, -1 when a full frame fails
         /// its checksum, and 1 when more bytes are needed. State carries over between calls, so a
@@ -24,6 +26,8 @@ namespace VSido_connect_Clinet
         /// </summary>
         public int add_data(byte[] r_data)
         {
+            r_data = rest.Concat(r_data).ToArray();
+            rest = new byte[0];
             int d_len = r_data.Length;
             for (int i = 0; i < d_len; i++)
             {
@@ -65,9 +69,11 @@ namespace VSido_connect_Clinet
                         {
                             crc ^= r_buf[t];
                         }
-                        if (0 != crc) return -1;
                         buf_len = VSIDO_MIN_LEN;
                         pre_sl = 0;
+                        // The bytes after this frame wait for the next call.
+                        rest = r_data.Skip(i + 1).ToArray();
+                        if (0 != crc) return -1;
                         return 0;
                     }
 
@@ -138,8 +144,8 @@ namespace VSido_connect_Clinet
             Byte b1, b0;
             b1 = byte_data[1];
             b0 = byte_data[0];
-            Int16 d0 = (Int16)(b0 << 1);
-            Int16 d1 = (Int16)(b1 & 0x80);
+            Int16 d0 = (Int16)(b1 << 1);
+            Int16 d1 = (Int16)b0;
             Int16 t1 = (Int16)((d0 << 8) & 0xff00);
             Int16 ret = (Int16)(t1 | (d1 & 0x00ff));
             return ret;

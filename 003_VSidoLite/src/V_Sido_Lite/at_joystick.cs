@@ -57,14 +57,18 @@ namespace V_Sido_Lite {
 				foreach(byte val in sta) {
 					// The counter is incremented before it is used as an index, so the first
 					// button lands in slot 1 and slot 0 is never written.
-					if(btnCount++ >= joystick.Caps.NumberButtons) break;
+					if(btnCount++ >= joystick.Caps.NumberButtons || btnCount >= btn.Length) break;
 					// btn_ keeps each button's value from the previous poll before btn is
 					// overwritten.
 					btn_[btnCount] = btn[btnCount];
 					btn [btnCount] = val;
 				}
 			}
-			catch(Exception) {}
+			catch(Exception) {
+				// The controller was lost; acquiring it again lets a later poll read it once it is
+				// back.
+				try { joystick.Acquire(); } catch(Exception) {}
+			}
 		}
 	}
 }

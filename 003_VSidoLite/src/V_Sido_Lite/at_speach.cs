@@ -120,9 +120,10 @@ namespace V_Sido_Lite
             try
             {
                 //テキストを取得します
-                RecognitionResult rr = sre.Recognize();
-                // Recognize() blocks until a phrase is heard or input ends, and returns null when
-                // nothing matched; rr.Text then throws and the catch below answers "え？".
+                RecognitionResult rr = sre.Recognize(TimeSpan.FromSeconds(timeout));
+                // Recognize() blocks until a phrase is heard, input ends or timeout seconds pass in
+                // silence, and returns null when nothing matched; rr.Text then throws and the
+                // catch below answers "え？".
                 txt = rr.Text;
             }
             catch (NullReferenceException)
@@ -155,8 +156,9 @@ namespace V_Sido_Lite
 
             // Waits first for speaking to begin, because the async Speak call returns before
             // output starts; without this loop the next loop could see "not speaking" and exit at
-            // once.
-            while (VoiceSpeeach.Status.RunningState != SpeechLib.SpeechRunState.SRSEIsSpeaking)
+            // once. A text so short that it is done before it is seen speaking ends the wait too.
+            while (VoiceSpeeach.Status.RunningState != SpeechLib.SpeechRunState.SRSEIsSpeaking
+                && VoiceSpeeach.Status.RunningState != SpeechLib.SpeechRunState.SRSEDone)
             {
 
             }

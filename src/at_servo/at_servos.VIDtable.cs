@@ -30,11 +30,11 @@ public partial class at_servos
 			{
 				continue;
 			}
-			VIDTABLE virIDtable = this.vIDtable[int.Parse(w[0])];
-			virIDtable.virID = short.Parse(w[1]);
-			virIDtable.homeAngle = double.Parse(w[2], CultureInfo.InvariantCulture);
-			virIDtable.multiple = double.Parse(w[3], CultureInfo.InvariantCulture);
-			virIDtable.ss = line;
+			VIDTABLE row = this.vIDtable[int.Parse(w[0])];
+			row.virID = short.Parse(w[1]);
+			row.homeAngle = double.Parse(w[2], CultureInfo.InvariantCulture);
+			row.multiple = double.Parse(w[3], CultureInfo.InvariantCulture);
+			row.ss = line;
 			num++;
 		}
 		return num;

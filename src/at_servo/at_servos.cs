@@ -21,13 +21,13 @@ public partial class at_servos : IDisposable
 	{
 		this.mode = 0;
 		this.vIDtable = new VIDTABLE[129];
-		int num = 0;
+		int ch = 0;
 		do
 		{
-			this.vIDtable[num] = new VIDTABLE();
-			num++;
+			this.vIDtable[ch] = new VIDTABLE();
+			ch++;
 		}
-		while (num <= 128);
+		while (ch <= 128);
 		if (this.loadVIDtable(filename) < 0)
 		{
 			this.initVIDtable();
@@ -39,15 +39,14 @@ public partial class at_servos : IDisposable
 	private unsafe void acf()
 	{
 		this.flg_stop = true;
-		uint num = 0U;
 		at_comRPU10* ptr = this.atRPU;
-		num = (uint)(*(int*)((byte*)ptr + 16));
-		if (num != 0U)
+		uint handle = (uint)ptr->handle;
+		if (handle != 0U)
 		{
-			Module1.CloseHandle(num);
-			*(int*)((byte*)ptr + 16) = 0;
+			Module1.CloseHandle(handle);
+			ptr->handle = 0;
 		}
-		*(sbyte*)((byte*)ptr + 30) = 0;
+		ptr->link = 0;
 		this.conected = false;
 	}
 
@@ -56,23 +55,23 @@ public partial class at_servos : IDisposable
 	/// </summary>
 	public unsafe int online()
 	{
-		if (this.mode != 4)
+		if (this.mode != at_servos.MODE_AIRSERVO_KOKORO)
 		{
 			return 0;
 		}
 		at_comRPU10* ptr = this.atRPU;
-		Module1.sz(*(int*)((byte*)ptr + 68), *(int*)((byte*)ptr + 16));
+		Module1.sz(ptr->controller_id, ptr->handle);
 		return 0;
 	}
 
 	public unsafe int ofline()
 	{
-		if (this.mode != 4)
+		if (this.mode != at_servos.MODE_AIRSERVO_KOKORO)
 		{
 			return 0;
 		}
 		at_comRPU10* ptr = this.atRPU;
-		Module1.ta(*(int*)((byte*)ptr + 68), *(int*)((byte*)ptr + 16));
+		Module1.ta(ptr->controller_id, ptr->handle);
 		return 0;
 	}
 
@@ -81,15 +80,15 @@ public partial class at_servos : IDisposable
 	/// </summary>
 	public int initVIDtable()
 	{
-		int num = 1;
+		int ch = 1;
 		do
 		{
-			this.vIDtable[num].virID = (short)num;
-			this.vIDtable[num].homeAngle = 0.0;
-			this.vIDtable[num].multiple = 1.0;
-			num++;
+			this.vIDtable[ch].virID = (short)ch;
+			this.vIDtable[ch].homeAngle = 0.0;
+			this.vIDtable[ch].multiple = 1.0;
+			ch++;
 		}
-		while (num <= 128);
+		while (ch <= 128);
 		return 0;
 	}
 
@@ -99,7 +98,7 @@ public partial class at_servos : IDisposable
 	}
 
 	/// <summary>
-	/// conected follows the byte at offset 30, which close and Dispose clear.
+	/// conected follows the link byte, which close and Dispose clear.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
 	public unsafe bool init(sbyte* comNum, int baud_rate, int connect_mode, int max_packlen, [MarshalAs(UnmanagedType.U1)] bool flow_control)
@@ -110,27 +109,24 @@ public partial class at_servos : IDisposable
 		}
 		this.mode = connect_mode;
 		at_comRPU10* ptr = (at_comRPU10*)Module1.@new(7296U);
-		at_comRPU10* ptr3;
 		try
 		{
 			if (ptr != null)
 			{
-				ptr3 = Module1.tg(ptr, comNum, baud_rate, connect_mode, true, max_packlen, flow_control);
+				this.atRPU = Module1.tg(ptr, comNum, baud_rate, connect_mode, true, max_packlen, flow_control);
 			}
 			else
 			{
-				ptr3 = null;
+				this.atRPU = null;
 			}
 		}
 		catch
 		{
-			Module1.delete((void*)ptr);
+			Module1.delete(ptr);
 			throw;
 		}
-		this.atRPU = ptr3;
-		byte b = *((byte*)ptr3 + 30);
-		this.conected = (b != 0);
-		return b != 0;
+		this.conected = this.atRPU->link != 0;
+		return this.conected;
 	}
 
 	public unsafe void close()
@@ -138,21 +134,19 @@ public partial class at_servos : IDisposable
 		if (this.conected)
 		{
 			this.conected = false;
-			uint num = 0U;
 			at_comRPU10* ptr = this.atRPU;
-			num = (uint)(*(int*)((byte*)ptr + 16));
-			if (num != 0U)
+			uint handle = (uint)ptr->handle;
+			if (handle != 0U)
 			{
-				Module1.CloseHandle(num);
-				*(int*)((byte*)ptr + 16) = 0;
+				Module1.CloseHandle(handle);
+				ptr->handle = 0;
 			}
-			*(sbyte*)((byte*)ptr + 30) = 0;
+			ptr->link = 0;
 		}
 	}
 
 	public unsafe double updateALL()
 	{
-		uint num2 = 0U;
 		at_comRPU10* ptr = this.atRPU;
 		if (ptr == null)
 		{
@@ -163,11 +157,11 @@ public partial class at_servos : IDisposable
 			return -2.0;
 		}
 		Module1.tq(ptr);
-		num2 = Module1.atTIME_get();
+		uint now = Module1.atTIME_get();
 		// Unsigned subtraction keeps the gap right across counter wraparound, and the +1 prevents
 		// division by zero; a gap of 19 gives 1000/20 = 50.
-		this.fpsUpdate = 1000.0 / (num2 - this.timeUpdate + 1U);
-		this.timeUpdate = num2;
+		this.fpsUpdate = 1000.0 / (now - this.timeUpdate + 1U);
+		this.timeUpdate = now;
 		return this.fpsUpdate;
 	}
 
@@ -183,33 +177,31 @@ public partial class at_servos : IDisposable
 		}
 		// Every channel whose |virID| equals n is driven, so one virtual number can move several
 		// servos.
-		int num = 1;
+		int ch = 1;
 		do
 		{
-			short num2 = 0;
-			VIDTABLE virIDtable = this.vIDtable[num];
-			int num3 = virIDtable.virID;
-			if (Math.Abs(num3) == n)
+			VIDTABLE row = this.vIDtable[ch];
+			int virID = row.virID;
+			if (Math.Abs(virID) == n)
 			{
 				// Sent in tenths: angle 12.34 with multiple 1 gives 123; home 5.0 adds 50, so 173
 				// goes out, or 50 - 123 = -73 when virID is negative.
-				num2 = (short)(virIDtable.multiple * (angle * 10.0));
-				if (num3 < 0)
+				short tenths = (short)(row.multiple * (angle * 10.0));
+				if (virID < 0)
 				{
-					num2 = (short)(-num2);
+					tenths = (short)(-tenths);
 				}
-				Module1.tp(this.atRPU, num, (short)((short)(virIDtable.homeAngle * 10.0) + num2));
+				Module1.tp(this.atRPU, ch, (short)((short)(row.homeAngle * 10.0) + tenths));
 			}
-			num++;
+			ch++;
 		}
-		while (num <= 128);
+		while (ch <= 128);
 		return 0;
 	}
 
 	public unsafe double getAngle(int n, [MarshalAs(UnmanagedType.U1)] bool measur_now)
 	{
-		int num = 0;
-		double num2 = 0.0;
+		double angle;
 		at_comRPU10* ptr = this.atRPU;
 		if (ptr == null)
 		{
@@ -219,50 +211,48 @@ public partial class at_servos : IDisposable
 		{
 			return -256.0;
 		}
-		num = 1;
-		VIDTABLE[] vIDtable = this.vIDtable;
-		VIDTABLE virIDtable;
-		int num3 = 0;
+		int ch = 1;
+		int virID;
 		do
 		{
-			num3 = (int)vIDtable[num].virID;
-			if (Math.Abs(num3) == n)
+			virID = this.vIDtable[ch].virID;
+			if (Math.Abs(virID) == n)
 			{
 				break;
 			}
-			num++;
+			ch++;
 		}
-		while (num <= 128);
+		while (ch <= 128);
 		// Only the first match is read; unmapped n gives 0.0, while -256 marks no link or no valid
 		// reading.
-		if (num > 128)
+		if (ch > 128)
 		{
 			return 0.0;
 		}
 		if (measur_now)
 		{
-			num2 = Module1.tz(ptr, (ushort)num);
+			angle = Module1.tz(ptr, (ushort)ch);
 		}
 		else
 		{
-			num2 = *(short*)((byte*)ptr + num * 56 + 82);
+			angle = *(short*)((byte*)ptr + ch * 56 + 82);
 		}
-		if (*((byte*)ptr + num * 56 + 72) == 0)
+		if (*((byte*)ptr + ch * 56 + 72) == 0)
 		{
 			return -256.0;
 		}
-		if (num2 == -32768.0)
+		if (angle == -32768.0)
 		{
 			return -256.0;
 		}
-		virIDtable = this.vIDtable[num];
+		VIDTABLE row = this.vIDtable[ch];
 		// Inverse of setAngle: raw 173 with home 5.0 gives 17.3 - 5.0 = 12.3.
-		num2 = num2 / 10.0 - virIDtable.homeAngle;
-		if (num3 < 0)
+		angle = angle / 10.0 - row.homeAngle;
+		if (virID < 0)
 		{
-			num2 = num2 * -1.0;
+			angle = angle * -1.0;
 		}
-		return num2 / virIDtable.multiple;
+		return angle / row.multiple;
 	}
 
 	public unsafe short readROM(int n)
@@ -285,7 +275,7 @@ public partial class at_servos : IDisposable
 		{
 			return -2;
 		}
-		return (int)(*(ushort*)((byte*)ptr + pol * 2 + 56));
+		return *(ushort*)((byte*)ptr + pol * 2 + 56);
 	}
 
 	public unsafe int callMotion(int num)
@@ -318,25 +308,25 @@ public partial class at_servos : IDisposable
 		{
 			return -2;
 		}
-		int num = 1;
+		int ch = 1;
 		do
 		{
-			int num2 = this.vIDtable[num].virID;
-			if (Math.Abs(num2) == n)
+			int virID = this.vIDtable[ch].virID;
+			if (Math.Abs(virID) == n)
 			{
-				if (num2 > 0)
+				if (virID > 0)
 				{
-					Module1.to(this.atRPU, num, comp1, comp2);
+					Module1.to(this.atRPU, ch, comp1, comp2);
 				}
 				else
 				{
 					// Reversed channels receive the two compliance values in swapped order.
-					Module1.to(this.atRPU, num, comp2, comp1);
+					Module1.to(this.atRPU, ch, comp2, comp1);
 				}
 			}
-			num++;
+			ch++;
 		}
-		while (num <= 128);
+		while (ch <= 128);
 		return 0;
 	}
 
@@ -350,22 +340,21 @@ public partial class at_servos : IDisposable
 		{
 			return -2;
 		}
-		int num = 1;
+		int ch = 1;
 		do
 		{
-			if (Math.Abs((int)this.vIDtable[num].virID) == n)
+			if (Math.Abs((int)this.vIDtable[ch].virID) == n)
 			{
-				Module1.ty(this.atRPU, (byte)num, damp);
+				Module1.ty(this.atRPU, (byte)ch, damp);
 			}
-			num++;
+			ch++;
 		}
-		while (num <= 128);
+		while (ch <= 128);
 		return 0;
 	}
 
 	public unsafe int setTorquemode(int n, int mode)
 	{
-		int num = 0;
 		at_comRPU10* ptr = this.atRPU;
 		if (ptr == null)
 		{
@@ -381,17 +370,17 @@ public partial class at_servos : IDisposable
 			Module1.tx(ptr, n, mode);
 			return 0;
 		}
-		num = 1;
+		int ch = 1;
 		do
 		{
-			if (Math.Abs((int)this.vIDtable[num].virID) == n)
+			if (Math.Abs((int)this.vIDtable[ch].virID) == n)
 			{
-				Module1.tx(this.atRPU, num, mode);
+				Module1.tx(this.atRPU, ch, mode);
 				Module1.Sleep(1U);
 			}
-			num++;
+			ch++;
 		}
-		while (num <= 128);
+		while (ch <= 128);
 		return 0;
 	}
 
@@ -400,23 +389,21 @@ public partial class at_servos : IDisposable
 		if (disposing)
 		{
 			this.flg_stop = true;
-			uint num = 0U;
 			at_comRPU10* ptr = this.atRPU;
 			if (ptr == null)
 			{
 				return;
 			}
-			num = (uint)(*(int*)((byte*)ptr + 16));
-			if (num != 0U)
+			uint handle = (uint)ptr->handle;
+			if (handle != 0U)
 			{
-				Module1.CloseHandle(num);
-				*(int*)((byte*)ptr + 16) = 0;
+				Module1.CloseHandle(handle);
+				ptr->handle = 0;
 			}
-			*(sbyte*)((byte*)ptr + 30) = 0;
+			ptr->link = 0;
 			this.conected = false;
-			Module1.delete((void*)ptr);
+			Module1.delete(ptr);
 			this.atRPU = null;
-			return;
 		}
 	}
 

@@ -180,12 +180,12 @@ namespace VSido_connect_Clinet
             int cnt_array = 0;
             byte _check_sum = 0x00;
             frame[cnt_array++] = 255;
-            frame[cnt_array++] = (byte)op;
+            frame[cnt_array++] = op;
             frame[cnt_array++] = (byte)(4 + data_len);
 
             for (int i = 0; i < data_len; i++)
             {
-                frame[cnt_array++] = (byte)data[i];
+                frame[cnt_array++] = data[i];
             }
             for (int i = 0; i < cnt_array; i++)
             {
@@ -208,7 +208,7 @@ namespace VSido_connect_Clinet
             int cnt_array = 0;
             byte _check_sum = 0x00;
             frame[cnt_array++] = 255;
-            frame[cnt_array++] = (byte)op;
+            frame[cnt_array++] = op;
             frame[cnt_array++] = 4;
 
             for (int i = 0; i < cnt_array; i++)
@@ -289,14 +289,14 @@ namespace VSido_connect_Clinet
         public byte[] gen_cmd_set_pwm(int port_num, int pulse_length)
         {
             byte[] pwm = new byte[3];
-            long cnt_array = 0;;
+            long cnt_array = 0;
             
             pwm[cnt_array++] = Convert.ToByte(port_num);
             // Only the low 16 bits of pulse_length are sent, high byte first. Higher bits are
             // dropped silently.
             byte[] pl_temp = BitConverter.GetBytes(pulse_length);
-            pwm[cnt_array++] = (byte)pl_temp[1];
-            pwm[cnt_array++] = (byte)pl_temp[0];
+            pwm[cnt_array++] = pl_temp[1];
+            pwm[cnt_array++] = pl_temp[0];
             byte[] data = gen_cmd((byte)'p', pwm);
             return data;
         }
@@ -310,13 +310,13 @@ namespace VSido_connect_Clinet
             // byte first.
             pwm[cnt_array++] = (byte)6;
             byte[] pl1_temp = BitConverter.GetBytes(pulse_length1);
-            pwm[cnt_array++] = (byte)pl1_temp[1];
-            pwm[cnt_array++] = (byte)pl1_temp[0];
+            pwm[cnt_array++] = pl1_temp[1];
+            pwm[cnt_array++] = pl1_temp[0];
 
             pwm[cnt_array++] = (byte)7;
             byte[] pl2_temp = BitConverter.GetBytes(pulse_length2);
-            pwm[cnt_array++] = (byte)pl2_temp[1];
-            pwm[cnt_array++] = (byte)pl2_temp[0];
+            pwm[cnt_array++] = pl2_temp[1];
+            pwm[cnt_array++] = pl2_temp[0];
 
             byte[] data = gen_cmd((byte)'p', pwm);
             return data;
@@ -351,7 +351,7 @@ namespace VSido_connect_Clinet
             // Requests each setting by index alone, one byte per field, in vsido_id order.
             for (int i = 0; i < Size; i++)
             {
-                data[cnt_array++] = (byte)(vsido_id)i; ;
+                data[cnt_array++] = (byte)(vsido_id)i;
             }
             byte[] send_data = gen_cmd((byte)'g', data);
             return send_data;

@@ -76,7 +76,7 @@ namespace V_Sido_Lite
 
             //日本語で記述されている合成音声を使用。
             //日本語合成に使用されている合成音声の列挙
-            bool t = false;
+            bool found = false;
             foreach (SpeechLib.SpObjectToken obj in VoiceSpeeach.GetVoices("", ""))
             {
                 string lan = obj.GetAttribute("Language");
@@ -84,12 +84,12 @@ namespace V_Sido_Lite
                 if (lan == "411") //411は日本語の合成音声の言語タグ。
                 {
                     VoiceSpeeach.Voice = obj; //使用対象音声を変更
-                    t = true;
+                    found = true;
                     break;
                 }
             }
             //日本語の合成音声が無い場合の対応。
-            if (t == false)
+            if (found == false)
             {
                 Console.WriteLine("日本語合成音声が利用できません。\r\n日本語合成音声 MSSpeech_TTS_ja-JP_Haruka をインストールしてください。\r\n");
                 // speach_initialised stays false here, so StartSpeech, StartSpeechAsync and
